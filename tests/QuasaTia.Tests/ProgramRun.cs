@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// The X display and the tray are shared, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QuasaTia.Tests
+{
+    /// <summary>
+    /// The built QuasaTia.exe run as its users run it (mono, MONO_IOMAP=all), from a folder of
+    /// its own with the given setting.ini beside it. Dispose ends it and removes the folder.
+    /// </summary>
+    class ProgramRun : IDisposable
+    {
+        public readonly string strFolder;
+        public readonly Process process;
+
+        public ProgramRun(string strSetting)
+        {
+            string strBin = Path.GetDirectoryName(new Uri(typeof(FormMain).Assembly.CodeBase).LocalPath);
+
+            strFolder = Path.Combine(Path.GetTempPath(), "quasatia-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(strFolder);
+            foreach (string strFile in Directory.GetFiles(strBin))
+                File.Copy(strFile, Path.Combine(strFolder, Path.GetFileName(strFile)));
+            File.WriteAllText(Path.Combine(strFolder, "setting.ini"), strSetting, new UTF8Encoding(false));
+
+            ProcessStartInfo info = new ProcessStartInfo("mono", "QuasaTia.exe");
+            info.WorkingDirectory = strFolder;
+            info.UseShellExecute = false;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            process = Process.Start(info);
+        }
+
+        public string log()
+        {
+            string strLog = Path.Combine(strFolder, "log", DateTime.Now.ToString("yyyyMMdd") + ".log");
+
+            return File.Exists(strLog) ? File.ReadAllText(strLog) : "";
+        }
+
+        /// <summary>Waits until the log holds the text; returns the log.</summary>
+        public string waitForLog(string strText, int nSeconds = 20)
+        {
+            for (int i = 0; i < nSeconds * 10 && !log().Contains(strText); i++)
+                Thread.Sleep(100);
+            return log();
+        }
+
+        public static string run(string strFile, string strArguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(strFile, strArguments);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process child = Process.Start(info))
+            {
+                string strOutput = child.StandardOutput.ReadToEnd();
+                child.WaitForExit();
+                return strOutput.Trim();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+            Directory.Delete(strFolder, true);
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System.Diagnostics;
+using System.Threading;
+using Xunit;
+
+namespace QuasaTia.Tests
+{
+    public class StartTests
+    {
+        const string strSetting =
+            "[SETTING]\nSHOP_ID=S100\nSHOP_TEL=0212345678\nSHOP_ADDRESS=서울 강남구 역삼동 736\n" +
+            "SHOP_GPS_X=127.0366\nSHOP_GPS_Y=37.5006\nRADIUS=10\nSERIAL_PORT=/dev/null-port\nSERIAL_BIT_RATE=9600\n";
+
+        [Fact]
+        public void startLogsAndKeepsRunning()
+        {
+            using (ProgramRun program = new ProgramRun(strSetting))
+            {
+                string strLog = program.waitForLog("SERIAL PORT PARSE START");
+
+                Assert.Contains("PROGRAM START", strLog);
+                Assert.Contains("SERIAL PORT PARSE START", strLog);
+                Thread.Sleep(1000);
+                Assert.False(program.process.HasExited);
+            }
+        }
+
+        /// <summary>
+        /// The tray menu's last item, 종료, asks first: No keeps the program, Yes ends it.
+        /// </summary>
+        [Fact]
+        public void exitFromTrayMenuAsksThenEnds()
+        {
+            using (Process trayer = Process.Start(new ProcessStartInfo("trayer", "--edge top --align left --widthtype request --height 24") { UseShellExecute = false }))
+            using (ProgramRun program = new ProgramRun(strSetting))
+            {
+                string strPanel = ProgramRun.run("timeout", "20 xdotool search --sync --name ^panel$").Split('\n')[0];
+
+                program.waitForLog("SERIAL PORT PARSE START");
+                Thread.Sleep(1500);
+
+                answerExit(strPanel, "Tab Return");
+                Thread.Sleep(1500);
+                Assert.False(program.process.HasExited);
+
+                answerExit(strPanel, "Return");
+                Assert.True(program.process.WaitForExit(10000));
+
+                trayer.Kill();
+            }
+        }
+
+        static void answerExit(string strPanel, string strKeys)
+        {
+            // The panel is as wide as its one icon. The menu is worked from the keyboard, then
+            // the pointer leaves the icon, so that no tooltip named QuasaTia opens.
+            ProgramRun.run("xdotool", "mousemove --window " + strPanel + " 13 12 click 3");
+            Thread.Sleep(1000);
+            ProgramRun.run("xdotool", "key Up");
+            Thread.Sleep(300);
+            ProgramRun.run("xdotool", "key Return mousemove 500 700");
+
+            string strDialog = ProgramRun.run("timeout", "10 xdotool search --sync --name ^QuasaTia$");
+
+            Assert.NotEqual("", strDialog);
+            Thread.Sleep(500);
+            ProgramRun.run("xdotool", "windowfocus " + strDialog + " key " + strKeys);
+        }
+    }
+}
