@@ -320,7 +320,7 @@ namespace QuasaTia
 			{
 				// The address text is escaped because it goes straight into the query string and
 				// may hold spaces and non-ASCII characters.
-				WebRequest request = WebRequest.Create(string.Format("https://dapi.kakao.com/v2/local/search/address.json?query={0}", Uri.EscapeDataString(_strShopAddress)));
+				WebRequest request = WebRequest.Create(string.Format("{0}/v2/local/search/address.json?query={1}", Program.readIni("SETTING", "KAKAO_URL"), Uri.EscapeDataString(_strShopAddress)));
 				request.Headers["Authorization"] = "KakaoAK YOUR_KAKAO_REST_API_KEY";
 				request.Credentials = CredentialCache.DefaultCredentials;
 				WebResponse response = request.GetResponse();
@@ -883,6 +883,7 @@ namespace QuasaTia
 			this.Name = "FormMain";
 			this.Text = "QuasaTia";
 			this.Load += new System.EventHandler(this.FormMain_Load);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.FormMain_Closing);
 			this.panelShop.ResumeLayout(false);
 			this.panelShop.PerformLayout();
 			this.panelSerial.ResumeLayout(false);

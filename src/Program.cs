@@ -638,7 +638,7 @@ namespace QuasaTia
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(String.Format("https://dapi.kakao.com/v2/local/search/address.json?query={0}", _strAddress));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(String.Format("{0}/v2/local/search/address.json?query={1}", readIni("SETTING", "KAKAO_URL"), _strAddress));
 
                 httpWebRequest.ClientCertificates.Clear();
                 httpWebRequest.ClientCertificates.Add(new X509Certificate());
@@ -714,7 +714,7 @@ namespace QuasaTia
 
             try
             {
-                String strParameter = String.Format("https://dapi.kakao.com/v2/local/search/keyword.json?query={0}", _strAddress);
+                String strParameter = String.Format("{0}/v2/local/search/keyword.json?query={1}", readIni("SETTING", "KAKAO_URL"), _strAddress);
 
                 int intRadius = 10;
 

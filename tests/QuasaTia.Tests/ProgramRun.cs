@@ -21,7 +21,7 @@ namespace QuasaTia.Tests
 
         public ProgramRun(string strSetting)
         {
-            string strBin = Path.GetDirectoryName(new Uri(typeof(FormMain).Assembly.CodeBase).LocalPath);
+            string strBin = Path.GetDirectoryName(typeof(FormMain).Assembly.Location);
 
             strFolder = Path.Combine(Path.GetTempPath(), "quasatia-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(strFolder);
@@ -56,12 +56,35 @@ namespace QuasaTia.Tests
             ProcessStartInfo info = new ProcessStartInfo(strFile, strArguments);
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
+            info.StandardOutputEncoding = Encoding.UTF8;
             using (Process child = Process.Start(info))
             {
                 string strOutput = child.StandardOutput.ReadToEnd();
                 child.WaitForExit();
                 return strOutput.Trim();
             }
+        }
+
+        /// <summary>
+        /// Clicks the visible control that shows this text: Mono names each control's X window
+        /// after its text. Names are compared here, since xdotool's --name misses Hangul.
+        /// </summary>
+        public static void click(string strText)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                string[] aryWindows = run("xdotool", "search --onlyvisible --name .").Split('\n');
+                string[] aryNames = run("xdotool", "search --onlyvisible --name . getwindowname %@").Split('\n');
+                int nIndex = Array.IndexOf(aryNames, strText);
+
+                if (nIndex >= 0 && aryWindows.Length == aryNames.Length)
+                {
+                    run("xdotool", "mousemove --window " + aryWindows[nIndex] + " 5 5 click 1");
+                    return;
+                }
+                Thread.Sleep(200);
+            }
+            throw new TimeoutException("no window shows " + strText);
         }
 
         public void Dispose()

@@ -38,32 +38,26 @@ namespace QuasaTia.Tests
                 program.waitForLog("SERIAL PORT PARSE START");
                 Thread.Sleep(1500);
 
-                answerExit(strPanel, "Tab Return");
+                answerExit(strPanel, "No");
                 Thread.Sleep(1500);
                 Assert.False(program.process.HasExited);
 
-                answerExit(strPanel, "Return");
+                answerExit(strPanel, "Yes");
                 Assert.True(program.process.WaitForExit(10000));
 
                 trayer.Kill();
             }
         }
 
-        static void answerExit(string strPanel, string strKeys)
+        static void answerExit(string strPanel, string strAnswer)
         {
-            // The panel is as wide as its one icon. The menu is worked from the keyboard, then
-            // the pointer leaves the icon, so that no tooltip named QuasaTia opens.
+            // The panel is as wide as its one icon; 종료 is the menu's last item.
             ProgramRun.run("xdotool", "mousemove --window " + strPanel + " 13 12 click 3");
             Thread.Sleep(1000);
             ProgramRun.run("xdotool", "key Up");
             Thread.Sleep(300);
-            ProgramRun.run("xdotool", "key Return mousemove 500 700");
-
-            string strDialog = ProgramRun.run("timeout", "10 xdotool search --sync --name ^QuasaTia$");
-
-            Assert.NotEqual("", strDialog);
-            Thread.Sleep(500);
-            ProgramRun.run("xdotool", "windowfocus " + strDialog + " key " + strKeys);
+            ProgramRun.run("xdotool", "key Return");
+            ProgramRun.click(strAnswer);
         }
     }
 }
