@@ -327,6 +327,7 @@ namespace QuasaTia
 				var stream = response.GetResponseStream();
 				var reader = new System.IO.StreamReader(stream);
 				var data = reader.ReadToEnd();
+				response.Close();
 				var jObject = JObject.Parse(data);
 				JArray jArray = JArray.FromObject(jObject["documents"]);
 				// Only the first match is used. An empty "documents" array makes the indexer

@@ -289,7 +289,7 @@ namespace QuasaTia
                     log("요청사항    = [" + strMemo + "]");
                     log("결제수단    = [" + strPayMethod + "]");
 
-                    var httpWebRequest = (HttpWebRequest)WebRequest.Create("http://orders.example/api/order.php"); //실서버
+                    var httpWebRequest = (HttpWebRequest)WebRequest.Create(readIni("SETTING", "ORDER_URL")); //실서버
                     httpWebRequest.ContentType = "application/json";
                     httpWebRequest.Accept = "application/json";
                     httpWebRequest.Method = "POST";
@@ -444,9 +444,11 @@ namespace QuasaTia
                     
                     string strEncodeString = ByteArrayToString(unicode.GetBytes(strMessage));
 
-                    // A match in the hex string can start on an odd nibble and straddle two bytes.
-                    // The substring after it then has a shifted alignment.
+                    // Only a match on a whole byte (an even position in the hex string) counts, so
+                    // the substring after it keeps its alignment.
                     int intSubStringIndex = strEncodeString.IndexOf(strFirstKeyword);
+                    while (intSubStringIndex % 2 == 1)
+                        intSubStringIndex = strEncodeString.IndexOf(strFirstKeyword, intSubStringIndex + 1);
 
                     if (intSubStringIndex == -1)
                         continue;
@@ -483,6 +485,8 @@ namespace QuasaTia
                         string strEncodeString = ByteArrayToString(unicode.GetBytes(strMessage));
 
                         int intSubStringIndex = strEncodeString.IndexOf(strLastKeyword);
+                        while (intSubStringIndex % 2 == 1)
+                            intSubStringIndex = strEncodeString.IndexOf(strLastKeyword, intSubStringIndex + 1);
                         
                         // Requires index > 0: an end keyword found right at the start, or not
                         // found at all, makes the field run to the end of the remaining text. The
@@ -652,6 +656,7 @@ namespace QuasaTia
                 StreamReader streamReader = new StreamReader(stream);
 
                 string strResult = streamReader.ReadToEnd();
+                response.Close();
 
                 JObject jsonResult = JObject.Parse(strResult);
 
@@ -740,6 +745,7 @@ namespace QuasaTia
                 StreamReader streamReader = new StreamReader(stream);
 
                 string strResult = streamReader.ReadToEnd();
+                response.Close();
 
                 JObject jsonResult = JObject.Parse(strResult);
 

@@ -15,9 +15,9 @@ without an "Authorization: KakaoAK ..." header gets 401, one without a query 400
 import json
 import math
 import os
-import sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
+
+from jsonserver import JsonHandler, serve
 
 with open(os.path.join(os.path.dirname(os.path.abspath(__file__)), 'kakao-addresses.json'), encoding='utf-8') as file:
     PLACES = json.load(file)
@@ -59,7 +59,7 @@ def keyword_documents(query, params):
              'x': place['x'], 'y': place['y']} for place in found]
 
 
-class Handler(BaseHTTPRequestHandler):
+class Handler(JsonHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         params = {key: values[0] for key, values in parse_qs(url.query, keep_blank_values=True).items()}
@@ -77,14 +77,6 @@ class Handler(BaseHTTPRequestHandler):
 
     do_POST = do_GET
 
-    def answer(self, status, body):
-        data = json.dumps(body, ensure_ascii=False).encode('utf-8')
-        self.send_response(status)
-        self.send_header('Content-Type', 'application/json; charset=UTF-8')
-        self.send_header('Content-Length', str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
 
 if __name__ == '__main__':
-    ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()
+    serve(Handler)
