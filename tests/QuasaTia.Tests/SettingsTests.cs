@@ -167,17 +167,21 @@ namespace QuasaTia.Tests
     public class SettingsRunTests
     {
         [Fact]
-        public void confirmSavesClosesAndRestartsListening()
+        public void confirmClosesAndRestartsListening()
         {
             using (ProgramRun program = new ProgramRun("[SETTING]\nSHOP_ID=\nRADIUS=10\nSERIAL_PORT=/dev/null-port\nSERIAL_BIT_RATE=9600\nALL_POS_1=POS1\n"))
             {
                 // 매장 코드를 입력해주세요. is answered, then the settings window opens.
                 ProgramRun.click("OK");
                 ProgramRun.click("확인");
-                Thread.Sleep(2000);
 
                 string strLog = program.log();
 
+                for (int i = 0; i < 100 && Regex.Matches(strLog, "SERIAL PORT PARSE START").Count < 3; i++)
+                {
+                    Thread.Sleep(100);
+                    strLog = program.log();
+                }
                 Assert.Contains("SERIAL PORT PARSE STOP", strLog);
                 // Main starts listening once; 확인's Closing handler and 확인 itself start it again.
                 Assert.Equal(3, Regex.Matches(strLog, "SERIAL PORT PARSE START").Count);

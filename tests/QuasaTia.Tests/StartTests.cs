@@ -30,28 +30,35 @@ namespace QuasaTia.Tests
         [Fact]
         public void exitFromTrayMenuAsksThenEnds()
         {
-            using (Process trayer = Process.Start(new ProcessStartInfo("trayer", "--edge top --align left --widthtype request --height 24") { UseShellExecute = false }))
-            using (ProgramRun program = new ProgramRun(strSetting))
+            Process trayer = Process.Start(new ProcessStartInfo("trayer", "--edge top --align left --widthtype request --height 24") { UseShellExecute = false });
+            try
             {
                 string strPanel = ProgramRun.run("timeout", "20 xdotool search --sync --name ^panel$").Split('\n')[0];
 
-                program.waitForLog("SERIAL PORT PARSE START");
-                Thread.Sleep(1500);
+                using (ProgramRun program = new ProgramRun(strSetting))
+                {
+                    // The panel is as wide as its icons: it grows once the program's icon has docked.
+                    for (int i = 0; i < 200 && ProgramRun.run("xdotool", "getwindowgeometry " + strPanel).Contains("Geometry: 2x"); i++)
+                        Thread.Sleep(100);
+                    Thread.Sleep(500);
 
-                answerExit(strPanel, "No");
-                Thread.Sleep(1500);
-                Assert.False(program.process.HasExited);
+                    answerExit(strPanel, "No");
+                    Thread.Sleep(1500);
+                    Assert.False(program.process.HasExited);
 
-                answerExit(strPanel, "Yes");
-                Assert.True(program.process.WaitForExit(10000));
-
+                    answerExit(strPanel, "Yes");
+                    Assert.True(program.process.WaitForExit(10000));
+                }
+            }
+            finally
+            {
                 trayer.Kill();
             }
         }
 
         static void answerExit(string strPanel, string strAnswer)
         {
-            // The panel is as wide as its one icon; 종료 is the menu's last item.
+            // 종료 is the menu's last item.
             ProgramRun.run("xdotool", "mousemove --window " + strPanel + " 13 12 click 3");
             Thread.Sleep(1000);
             ProgramRun.run("xdotool", "key Up");
