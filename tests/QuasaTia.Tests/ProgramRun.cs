@@ -66,25 +66,32 @@ namespace QuasaTia.Tests
         }
 
         /// <summary>
-        /// Clicks the visible control that shows this text: Mono names each control's X window
-        /// after its text. Names are compared here, since xdotool's --name misses Hangul.
+        /// Clicks the visible control that shows this text until it is gone, as every button
+        /// clicked here closes its window; false when none came within the time. Mono names each
+        /// control's X window after its text; names are compared here, as xdotool's --name
+        /// misses Hangul.
         /// </summary>
-        public static void click(string strText)
+        public static bool click(string strText, int nSeconds = 10)
         {
-            for (int i = 0; i < 50; i++)
+            bool bClicked = false;
+
+            for (int i = 0; i < nSeconds * 5; i++)
             {
                 string[] aryWindows = run("xdotool", "search --onlyvisible --name .").Split('\n');
                 string[] aryNames = run("xdotool", "search --onlyvisible --name . getwindowname %@").Split('\n');
                 int nIndex = Array.IndexOf(aryNames, strText);
 
+                if (nIndex < 0 && bClicked)
+                    return true;
                 if (nIndex >= 0 && aryWindows.Length == aryNames.Length)
                 {
                     run("xdotool", "mousemove --window " + aryWindows[nIndex] + " 5 5 click 1");
-                    return;
+                    bClicked = true;
+                    Thread.Sleep(800);
                 }
                 Thread.Sleep(200);
             }
-            throw new TimeoutException("no window shows " + strText);
+            return false;
         }
 
         public void Dispose()

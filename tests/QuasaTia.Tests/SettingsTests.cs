@@ -172,8 +172,8 @@ namespace QuasaTia.Tests
             using (ProgramRun program = new ProgramRun("[SETTING]\nSHOP_ID=\nRADIUS=10\nSERIAL_PORT=/dev/null-port\nSERIAL_BIT_RATE=9600\nALL_POS_1=POS1\n"))
             {
                 // 매장 코드를 입력해주세요. is answered, then the settings window opens.
-                ProgramRun.click("OK");
-                ProgramRun.click("확인");
+                Assert.True(ProgramRun.click("OK"));
+                Assert.True(ProgramRun.click("확인"));
 
                 string strLog = program.log();
 

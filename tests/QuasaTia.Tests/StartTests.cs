@@ -58,13 +58,18 @@ namespace QuasaTia.Tests
 
         static void answerExit(string strPanel, string strAnswer)
         {
-            // 종료 is the menu's last item.
-            ProgramRun.run("xdotool", "mousemove --window " + strPanel + " 13 12 click 3");
-            Thread.Sleep(1000);
-            ProgramRun.run("xdotool", "key Up");
-            Thread.Sleep(300);
-            ProgramRun.run("xdotool", "key Return");
-            ProgramRun.click(strAnswer);
+            // 종료 is the menu's last item; the menu is opened again while the question has not come.
+            for (int i = 0; i < 5; i++)
+            {
+                ProgramRun.run("xdotool", "mousemove --window " + strPanel + " 13 12 click 3");
+                Thread.Sleep(1000);
+                ProgramRun.run("xdotool", "key Up");
+                Thread.Sleep(300);
+                ProgramRun.run("xdotool", "key Return");
+                if (ProgramRun.click(strAnswer, 5))
+                    return;
+            }
+            Assert.Fail("종료 asked nothing");
         }
     }
 }
