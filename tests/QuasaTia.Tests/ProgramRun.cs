@@ -12,14 +12,15 @@ namespace QuasaTia.Tests
 {
     /// <summary>
     /// The built QuasaTia.exe run as its users run it (mono, MONO_IOMAP=all), from a folder of
-    /// its own with the given setting.ini beside it. Dispose ends it and removes the folder.
+    /// its own with the given setting.ini beside it, and in its log folder the given files,
+    /// last written 4 days ago. Dispose ends it and removes the folder.
     /// </summary>
     class ProgramRun : IDisposable
     {
         public readonly string strFolder;
         public readonly Process process;
 
-        public ProgramRun(string strSetting)
+        public ProgramRun(string strSetting, params string[] aryOldLogFiles)
         {
             string strBin = Path.GetDirectoryName(typeof(FormMain).Assembly.Location);
 
@@ -28,6 +29,12 @@ namespace QuasaTia.Tests
             foreach (string strFile in Directory.GetFiles(strBin))
                 File.Copy(strFile, Path.Combine(strFolder, Path.GetFileName(strFile)));
             File.WriteAllText(Path.Combine(strFolder, "setting.ini"), strSetting, new UTF8Encoding(false));
+            Directory.CreateDirectory(Path.Combine(strFolder, "log"));
+            foreach (string strFile in aryOldLogFiles)
+            {
+                File.WriteAllText(Path.Combine(strFolder, "log", strFile), "");
+                File.SetLastWriteTime(Path.Combine(strFolder, "log", strFile), DateTime.Now.AddDays(-4));
+            }
 
             ProcessStartInfo info = new ProcessStartInfo("mono", "QuasaTia.exe");
             info.WorkingDirectory = strFolder;

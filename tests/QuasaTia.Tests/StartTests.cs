@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -10,15 +11,21 @@ namespace QuasaTia.Tests
             "[SETTING]\nSHOP_ID=S100\nSHOP_TEL=0212345678\nSHOP_ADDRESS=서울 강남구 역삼동 736\n" +
             "SHOP_GPS_X=127.0366\nSHOP_GPS_Y=37.5006\nRADIUS=10\nSERIAL_PORT=/dev/null-port\nSERIAL_BIT_RATE=9600\n";
 
+        /// <summary>
+        /// The start is logged to the day's log beside the program, where logs older than 3
+        /// days are deleted and other files kept.
+        /// </summary>
         [Fact]
         public void startLogsAndKeepsRunning()
         {
-            using (ProgramRun program = new ProgramRun(strSetting))
+            using (ProgramRun program = new ProgramRun(strSetting, "20000101.log", "notes.txt"))
             {
                 string strLog = program.waitForLog("SERIAL PORT PARSE START");
 
                 Assert.Contains("PROGRAM START", strLog);
                 Assert.Contains("SERIAL PORT PARSE START", strLog);
+                Assert.False(File.Exists(Path.Combine(program.strFolder, "log", "20000101.log")));
+                Assert.True(File.Exists(Path.Combine(program.strFolder, "log", "notes.txt")));
                 Thread.Sleep(1000);
                 Assert.False(program.process.HasExited);
             }
