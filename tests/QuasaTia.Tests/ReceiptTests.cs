@@ -47,6 +47,9 @@ namespace QuasaTia.Tests
             program.Dispose();
             line.Kill();
             line.WaitForExit();
+            // Killed, socat leaves the links to its ptys behind.
+            File.Delete(strPort);
+            File.Delete(strPrinter);
             orders.Dispose();
             kakao.Dispose();
             File.Delete(strOrders);
