@@ -51,10 +51,11 @@ def keyword_documents(query, params):
     found = [place for place in PLACES
              if all(word in ' '.join((place['place_name'], place['road'], place['lot'])) for word in query.split())]
     if 'x' in params and 'y' in params:
-        found.sort(key=lambda place: metres(params['x'], params['y'], place['x'], place['y']))
+        def distance(place):
+            return metres(params['x'], params['y'], place['x'], place['y'])
+        found.sort(key=distance)
         if 'radius' in params:
-            found = [place for place in found
-                     if metres(params['x'], params['y'], place['x'], place['y']) <= float(params['radius'])]
+            found = [place for place in found if distance(place) <= float(params['radius'])]
     return [{'place_name': place['place_name'], 'address_name': place['lot'], 'road_address_name': place['road'],
              'x': place['x'], 'y': place['y']} for place in found]
 

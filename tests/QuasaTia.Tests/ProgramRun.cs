@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -56,6 +57,14 @@ namespace QuasaTia.Tests
             for (int i = 0; i < nSeconds * 10 && !log().Contains(strText); i++)
                 Thread.Sleep(100);
             return log();
+        }
+
+        /// <summary>Calls a static method of Program, public or not, in this process.</summary>
+        public static object call(string strMethod, params object[] aryArguments)
+        {
+            MethodInfo method = typeof(FormMain).Assembly.GetType("QuasaTia.Program").GetMethod(strMethod, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+
+            return method.Invoke(null, aryArguments);
         }
 
         public static string run(string strFile, string strArguments)

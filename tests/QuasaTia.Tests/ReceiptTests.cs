@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -129,9 +128,7 @@ namespace QuasaTia.Tests
     {
         static string call(string strMethod, params object[] aryArguments)
         {
-            MethodInfo method = typeof(FormMain).Assembly.GetType("QuasaTia.Program").GetMethod(strMethod, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-
-            return (string)method.Invoke(null, aryArguments);
+            return (string)ProgramRun.call(strMethod, aryArguments);
         }
 
         [Fact]

@@ -51,14 +51,9 @@ namespace QuasaTia.Tests
             }
         }
 
-        static object program(string strMethod, params object[] aryArguments)
-        {
-            return typeof(FormMain).Assembly.GetType("QuasaTia.Program").GetMethod(strMethod).Invoke(null, aryArguments);
-        }
-
         static string readIni(string strSection, string strKey)
         {
-            return (string)program("readIni", strSection, strKey);
+            return (string)ProgramRun.call("readIni", strSection, strKey);
         }
 
         T control<T>(string strName)
@@ -153,7 +148,7 @@ namespace QuasaTia.Tests
         [Fact]
         public void applyWithUseUntickedTakesTypeOutOfList()
         {
-            program("writeIni", "SETTING", "USE_POS_1", "POS1");
+            ProgramRun.call("writeIni", "SETTING", "USE_POS_1", "POS1");
             fillShop("5", "");
             Assert.True(control<CheckBox>("checkBoxUse").Checked);
             control<CheckBox>("checkBoxUse").Checked = false;
