@@ -371,11 +371,11 @@ namespace QuasaTia
             
             List<string> aryPos = new List<string>();
 
-            foreach (string strPos in readIni("SETTING", "ALL_POS_1").Split(','))
+            foreach (string strPos in readIni("SETTING", "USE_POS_1").Split(','))
                 aryPos.Add(strPos);
-            foreach (string strPos in readIni("SETTING", "ALL_POS_2").Split(','))
+            foreach (string strPos in readIni("SETTING", "USE_POS_2").Split(','))
                 aryPos.Add(strPos);
-            foreach (string strPos in readIni("SETTING", "ALL_POS_3").Split(','))
+            foreach (string strPos in readIni("SETTING", "USE_POS_3").Split(','))
                 aryPos.Add(strPos);
 
             for (int i = 0; i < aryPos.Count; i++)
@@ -396,7 +396,7 @@ namespace QuasaTia
                     if (lastIndex < strMessage.IndexOf(aryKeyword[j]))
                     {
                         // A type matches only when its last keyword is reached in order. The first
-                        // matching type in ALL_POS_1..3 order wins, so the order of that list sets
+                        // matching type in USE_POS_1..3 order wins, so the order of that list sets
                         // priority between similar receipts.
                         if (j == aryKeyword.Count - 1)
                             return aryPos[i];

@@ -33,11 +33,12 @@ namespace QuasaTia.Tests
             program = new ProgramRun(
                 "[SETTING]\nSHOP_ID=S100\nSHOP_TEL=0212345678\nSHOP_ADDRESS=서울 강남구 역삼동 737\n" +
                 "SHOP_GPS_X=127.036508\nSHOP_GPS_Y=37.500020\nRADIUS=10\nSERIAL_PORT=" + strPort + "\nSERIAL_BIT_RATE=9600\n" +
-                "ALL_POS_1=POS1\nUSE_POS_1=POS1\nKAKAO_URL=" + kakao.strUrl + "\nORDER_URL=" + orders.strUrl + "/api/order.php\n" +
+                "ALL_POS_1=POS1,POS2\nUSE_POS_1=POS1\nKAKAO_URL=" + kakao.strUrl + "\nORDER_URL=" + orders.strUrl + "/api/order.php\n" +
                 "[POS1]\nSEARCH_KEYWORD=배달주문서,결제금액\nEXCEPT_KEYWORD=취소\nCARD_KEYWORD=카드결제\nPREPAID_KEYWORD=선결제\n" +
                 "PRICE_BEFORE=결제금액:\nPRICE_AFTER=원\nTEL_BEFORE=고객전화:\nTEL_AFTER=0x0A\n" +
                 "ADDRESS_BEFORE=배달주소:\nADDRESS_AFTER=0x0A\nADDRESS_DETAIL_BEFORE=상세주소:\nADDRESS_DETAIL_AFTER=0x0A\n" +
-                "MEMO_BEFORE=요청사항:\nMEMO_AFTER=EOF\n");
+                "MEMO_BEFORE=요청사항:\nMEMO_AFTER=EOF\n" +
+                "[POS2]\nSEARCH_KEYWORD=포장주문서\nADDRESS_BEFORE=배달주소:\nADDRESS_AFTER=0x0A\n");
             Assert.Contains("SERIAL PORT PARSE START", program.waitForLog("SERIAL PORT PARSE START"));
         }
 
@@ -101,13 +102,14 @@ namespace QuasaTia.Tests
         }
 
         /// <summary>
-        /// No known type, an except keyword or no address sends nothing; an address only the
-        /// keyword search finds is sent as the address search gives it for the keyword hit.
+        /// No type in use (POS2 is known but not ticked 사용), an except keyword or no address
+        /// sends nothing; an address only the keyword search finds is sent as the address
+        /// search gives it for the keyword hit.
         /// </summary>
         [Fact]
         public void receiptsThatAreSkippedOrFoundByKeyword()
         {
-            print(receipt("포장 주문서", "배달주소: 서울 강남구 테헤란로 152\n", "카드결제"), "영수증 종류를 찾지 못하여");
+            Assert.Contains("영수증 종류를 찾지 못하여", print(receipt("포장 주문서", "배달주소: 서울 강남구 테헤란로 152\n", "카드결제"), "영수증 종류를 찾지 못하여"));
             print(receipt("배달 주문서", "배달주소: 서울 강남구 테헤란로 152\n", "주문 취소"), "전송 제외 예약어 [취소]");
             print(receipt("배달 주문서", "", "선결제"), "주소를 찾지 못하여");
             Assert.Empty(storedOrders());
