@@ -133,22 +133,25 @@ namespace QuasaTia
 			if (this.comboBoxReceiptType.SelectedIndex != -1)
 			{
 				int nPos;
-				// Receipt types are matched by substring, so a type whose name is part of another
-				// type's name also matches here; types not listed in ALL_POS_1 go to USE_POS_2
-				// rather than USE_POS_3.
-				if (Program.readIni("SETTING", "ALL_POS_1").Contains(this.comboBoxReceiptType.SelectedItem.ToString()))
+				// A type's use list is the one with the number of the ALL_POS list that names it;
+				// names are compared whole, so a type whose name is part of another's does not match.
+				if (Array.IndexOf(Program.readIni("SETTING", "ALL_POS_1").Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) != -1)
 				{
 					nPos = 1;
 				}
-				else
+				else if (Array.IndexOf(Program.readIni("SETTING", "ALL_POS_2").Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) != -1)
 				{
 					nPos = 2;
+				}
+				else
+				{
+					nPos = 3;
 				}
 				string strPos = Program.readIni("SETTING", string.Format("USE_POS_{0}", nPos));
 
 				if (this.checkBoxUse.Checked)
 				{
-					if (!strPos.Contains(this.comboBoxReceiptType.SelectedItem.ToString()))
+					if (Array.IndexOf(strPos.Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) == -1)
 					{
 						// Names are kept as one comma-separated list with no leading comma, for
 						// example "A" becomes "A,B".
@@ -165,10 +168,8 @@ namespace QuasaTia
 				}
 				else
 				{
-					// Removing by substring also strips the name from inside any longer type name
-					// in the list. Collapsing ",," joins the neighbours but can leave a leading or
-					// trailing comma.
-					strPos = strPos.Replace(this.comboBoxReceiptType.SelectedItem.ToString(), "");
+					// Only the whole name is removed, and the names left are joined again with commas.
+					strPos = string.Join(",", Array.FindAll(strPos.Split(','), strType => strType != this.comboBoxReceiptType.SelectedItem.ToString()));
 					strPos = strPos.Replace(",,", ",");
 					Program.writeIni("SETTING", string.Format("USE_POS_{0}", nPos), strPos);
 				}
@@ -256,9 +257,9 @@ namespace QuasaTia
 		/// </summary>
 		private void comboBoxReceiptType_SelectedIndexChanged(object _sender, EventArgs _event)
 		{
-			// The Use box is ticked if the name occurs as a substring in any of the three USE_POS
-			// lists. A comma list of "AB,C" therefore ticks it for a type named "A".
-			if (Program.readIni("SETTING", "USE_POS_1").Contains(this.comboBoxReceiptType.SelectedItem.ToString()) || Program.readIni("SETTING", "USE_POS_2").Contains(this.comboBoxReceiptType.SelectedItem.ToString()) || Program.readIni("SETTING", "USE_POS_3").Contains(this.comboBoxReceiptType.SelectedItem.ToString()))
+			// The Use box is ticked if the whole name is in any of the three USE_POS lists, so a
+			// list of "AB,C" does not tick it for a type named "A".
+			if (Array.IndexOf(Program.readIni("SETTING", "USE_POS_1").Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) != -1 || Array.IndexOf(Program.readIni("SETTING", "USE_POS_2").Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) != -1 || Array.IndexOf(Program.readIni("SETTING", "USE_POS_3").Split(','), this.comboBoxReceiptType.SelectedItem.ToString()) != -1)
 			{
 				this.checkBoxUse.Checked = true;
 			}

@@ -10,6 +10,7 @@ using System.Net.Http;
 
 using System.Timers;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -49,13 +50,14 @@ namespace QuasaTia
             abHex   = new byte[] { };
             
             timer = new System.Timers.Timer(5000);
+            timer.AutoReset = false;
             timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
             
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            // Only the first missing setting is reported. Parsing still starts afterwards, and
-            // setting_Clicked's stopParse has already run before that.
+            // Only the first missing setting is reported. Parsing then starts when the settings
+            // window closes, not here.
             if (readIni("SETTING", "SHOP_ID").Length == 0)
             {
                 MessageBox.Show("매장 코드를 입력해주세요.");
@@ -80,8 +82,8 @@ namespace QuasaTia
 
                 setting_Clicked(null, null);
             }
-
-            startParse();
+            else
+                startParse();
 
             // Application.Run with no form keeps the tray icon alive until Application.Exit. The
             // using block then disposes the icon so it leaves the tray.
@@ -123,8 +125,10 @@ namespace QuasaTia
         /// <summary>
         /// Fires 5 s after the first serial chunk. Chunks keep being appended until then, so one
         /// receipt must arrive within that window. Every path clears the buffer and stops the timer
-        /// so the next receipt starts empty.
+        /// so the next receipt starts empty. It holds the same lock as the serial handler, so a
+        /// chunk that arrives meanwhile is added after the buffer is cleared.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void OnTimedEvent(Object _sender, ElapsedEventArgs _event)
         {
             // Code page 51949 is EUC-KR. On .NET Framework it is available without registering an
@@ -385,15 +389,14 @@ namespace QuasaTia
                 foreach (string strKeyword in readIni(aryPos[i], "SEARCH_KEYWORD").Split(','))
                     aryKeyword.Add(strKeyword);
 
-                int lastIndex = 0;
+                int lastIndex = -1;
 
                 for (int j = 0; j < aryKeyword.Count; j++)
                 {
                     // Each SEARCH_KEYWORD must appear strictly after the previous one in the
-                    // space-stripped message. An empty keyword gives IndexOf 0, which never beats
-                    // lastIndex 0, so it fails that receipt type. A first keyword at position 0
-                    // also fails.
-                    if (lastIndex < strMessage.IndexOf(aryKeyword[j]))
+                    // space-stripped message; the first may stand at position 0. An empty keyword
+                    // fails that receipt type.
+                    if (aryKeyword[j].Length > 0 && lastIndex < strMessage.IndexOf(aryKeyword[j]))
                     {
                         // A type matches only when its last keyword is reached in order. The first
                         // matching type in USE_POS_1..3 order wins, so the order of that list sets
@@ -488,11 +491,11 @@ namespace QuasaTia
                         while (intSubStringIndex % 2 == 1)
                             intSubStringIndex = strEncodeString.IndexOf(strLastKeyword, intSubStringIndex + 1);
                         
-                        // Requires index > 0: an end keyword found right at the start, or not
-                        // found at all, makes the field run to the end of the remaining text. The
+                        // An end keyword found right at the start gives an empty field; one not
+                        // found at all makes the field run to the end of the remaining text. The
                         // first 0x end keyword always returns, so later end keywords are never
                         // tried.
-                        if (intSubStringIndex > 0)
+                        if (intSubStringIndex >= 0)
                         {
                             strReturn = unicode.GetString(ConvertHexStringToByteArray(strEncodeString.Substring(0, intSubStringIndex)));
                         }
@@ -667,9 +670,9 @@ namespace QuasaTia
                 int intRadius = 10;
 
                 // int.TryParse writes 0 into intRadius when RADIUS is missing or not a number, so
-                // the default of 10 is lost. In that case only a result at the exact shop point
-                // passes the radius check.
-                int.TryParse(readIni("SETTING", "RADIUS"), out intRadius);
+                // the default of 10 is set again then.
+                if (!int.TryParse(readIni("SETTING", "RADIUS"), out intRadius))
+                    intRadius = 10;
 
                 if (jaryAddress.Count() == 0)
                     log(String.Format("[주 소] {0} (검색 결과 없음)", _strAddress));
@@ -723,7 +726,8 @@ namespace QuasaTia
 
                 int intRadius = 10;
 
-                int.TryParse(readIni("SETTING", "RADIUS"), out intRadius);
+                if (!int.TryParse(readIni("SETTING", "RADIUS"), out intRadius))
+                    intRadius = 10;
 
                 // The radius is sent in metres (km times 1000). Without shop coordinates the
                 // keyword search runs unbounded, but the distance check below still parses empty
@@ -785,11 +789,11 @@ namespace QuasaTia
             return jsonReturn;
         }
         
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void _spManager_NewSerialDataRecieved(object _sender, SerialDataEventArgs _event)
         {
             // Runs on the serial event thread while OnTimedEvent runs on a timer thread. Both
-            // replace abHex without a lock, so a chunk that arrives during parsing can be lost
-            // when the buffer is reset.
+            // hold the same lock, so a chunk that arrives during parsing waits and is kept.
             abHex = AppendTwoByteArrays(abHex, _event.abData);
 
             // The timer is only started here, not restarted, so the 5 s counts from the first
@@ -940,9 +944,8 @@ namespace QuasaTia
                         operatingSystem = "95";
                         break;
                     case 10:
-                        // Revision is an int, so this comparison with "2222A" never matches and 98
-                        // is always reported.
-                        if(version.Revision.ToString()=="2222A")
+                        // 98 SE is build 2222 (4.10.2222 A); the "A" is not part of the version.
+                        if(version.Build == 2222)
                             operatingSystem = "98SE";
                         else
                             operatingSystem = "98";

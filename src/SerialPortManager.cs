@@ -40,12 +40,13 @@ namespace QuasaTia
 
             byte[] abRev = new byte[iLenth];
 
-            // Read may return fewer bytes than requested, yet the whole buffer is passed on, so
-            // trailing bytes can be zero.
+            // Read may return fewer bytes than requested, so the buffer is cut to what was read.
             int iRevLength = _serialPort.Read(abRev, 0, iLenth);
 
             if (iRevLength == 0)
                 return;         // Receiving time out return
+
+            Array.Resize(ref abRev, iRevLength);
 
             // Send event with converted received data.
             if (NewSerialDataRecieved != null)

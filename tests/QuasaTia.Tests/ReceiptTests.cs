@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -30,9 +33,10 @@ namespace QuasaTia.Tests
             for (int i = 0; i < 50 && !File.Exists(strPort); i++)
                 Thread.Sleep(100);
 
+            // RADIUS is left out, so the default of 10 km applies.
             program = new ProgramRun(
                 "[SETTING]\nSHOP_ID=S100\nSHOP_TEL=0212345678\nSHOP_ADDRESS=서울 강남구 역삼동 737\n" +
-                "SHOP_GPS_X=127.036508\nSHOP_GPS_Y=37.500020\nRADIUS=10\nSERIAL_PORT=" + strPort + "\nSERIAL_BIT_RATE=9600\n" +
+                "SHOP_GPS_X=127.036508\nSHOP_GPS_Y=37.500020\nSERIAL_PORT=" + strPort + "\nSERIAL_BIT_RATE=9600\n" +
                 "ALL_POS_1=POS1,POS2\nUSE_POS_1=POS1\nKAKAO_URL=" + kakao.strUrl + "\nORDER_URL=" + orders.strUrl + "/api/order.php\n" +
                 "[POS1]\nSEARCH_KEYWORD=배달주문서,결제금액\nEXCEPT_KEYWORD=취소\nCARD_KEYWORD=카드결제\nPREPAID_KEYWORD=선결제\n" +
                 "PRICE_BEFORE=결제금액:\nPRICE_AFTER=원\nTEL_BEFORE=고객전화:\nTEL_AFTER=0x0A\n" +
@@ -123,6 +127,57 @@ namespace QuasaTia.Tests
             Assert.Equal("127.058880", (string)order["in_TARGET_GPS_X"]);
             Assert.Equal("9", (string)order["in_PAY_GBN"]);
         }
+
+        /// <summary>
+        /// The first order is answered after 6 s, longer than the timer's 5 s: it is sent once,
+        /// and a receipt printed while it is sent is kept and sent next.
+        /// </summary>
+        [Fact]
+        public void receiptPrintedWhileAnOrderIsSentIsSentNext()
+        {
+            List<string> aryAddresses = new List<string>();
+            TcpListener listenerPort = new TcpListener(IPAddress.Loopback, 0);
+            listenerPort.Start();
+            string strUrl = "http://127.0.0.1:" + ((IPEndPoint)listenerPort.LocalEndpoint).Port + "/";
+            listenerPort.Stop();
+
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(strUrl);
+                listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext context = listener.GetContext();
+                            string strBody = new StreamReader(context.Request.InputStream).ReadToEnd();
+
+                            lock (aryAddresses)
+                                aryAddresses.Add((string)JObject.Parse(strBody)["in_TARGET_ADDR3"]);
+                            if (aryAddresses.Count == 1)
+                                Thread.Sleep(6000);
+                            context.Response.Close(Encoding.UTF8.GetBytes("{\"RESULT\": \"SUCCESS\"}"), false);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The listener is stopped.
+                    }
+                }) { IsBackground = true }.Start();
+                string strIni = Path.Combine(program.strFolder, "setting.ini");
+                File.WriteAllText(strIni, File.ReadAllText(strIni).Replace(orders.strUrl + "/api/order.php", strUrl), new UTF8Encoding(false));
+
+                print(receipt("배달 주문서", "배달주소: 서울 강남구 테헤란로 152\n", "카드결제"), "PARAMETER = ");
+                print(receipt("배달 주문서", "배달주소: 코엑스 1층\n", "카드결제"), "");
+                for (int i = 0; i < 200 && aryAddresses.Count < 2; i++)
+                    Thread.Sleep(100);
+
+                lock (aryAddresses)
+                    Assert.Equal(new[] { "서울 강남구 테헤란로 152", "코엑스 1층" }, aryAddresses);
+            }
+        }
     }
 
     /// <summary>The receipt rules of Program that read no settings, reached by reflection.</summary>
@@ -141,18 +196,19 @@ namespace QuasaTia.Tests
             // 0x markers are EUC-KR bytes, matched on whole bytes only: 강 is B0 AD, which holds
             // "0A" across its two bytes, and 1B 40 is a printer command.
             Assert.Equal(" 1203호", call("parseString", "강남\n\u001B@ 1203호\n메모", "0x1B40", "0x0A"));
+            Assert.Equal(" 1203호", call("parseString", "강남\n 1203호\n메모", "0x0A", "0x0A"));
             Assert.Equal(" 서울 강남구", call("parseString", "주소: 서울 강남구\n상세", "주소:", "0x0A"));
             Assert.Equal(" 문 앞에 놓아주세요", call("parseString", "요청: 문 앞에\n 놓아주세요\n", "요청:", "EOF"));
             Assert.Equal("", call("parseString", "없음", "주소:", "EOF"));
         }
 
         [Fact]
-        public void parseStringEndMarkerAtStartIsNotAnEnd()
+        public void parseStringEndMarkerAtStart()
         {
-            // A plain end marker at 0 is passed over for the next; a 0x one runs to the end.
+            // A plain end marker at 0 is passed over for the next; a 0x one ends an empty field.
             Assert.Equal("", call("parseString", "금액:원 23,000원", "금액:", "원"));
             Assert.Equal("원 23000원", call("parseString", "금액:원 23,000원", "금액:", "원,EOF"));
-            Assert.Equal("010", call("parseString", "전화:\n010\n", "전화:", "0x0A"));
+            Assert.Equal("", call("parseString", "전화:\n010\n", "전화:", "0x0A"));
         }
 
         [Fact]

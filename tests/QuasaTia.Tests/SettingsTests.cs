@@ -31,7 +31,7 @@ namespace QuasaTia.Tests
         public SettingsTests()
         {
             File.WriteAllText(strIni,
-                "[SETTING]\nKAKAO_URL=" + kakao.strUrl + "\nRADIUS=10\nSERIAL_BIT_RATE=9600\nALL_POS_1=POS1\nUSE_POS_1=\n" +
+                "[SETTING]\nKAKAO_URL=" + kakao.strUrl + "\nRADIUS=10\nSERIAL_BIT_RATE=9600\nALL_POS_1=POS1\nALL_POS_3=POS3\nUSE_POS_1=\n" +
                 "[POS1]\nSEARCH_KEYWORD=주문서,배달\n", new UTF8Encoding(false));
 
             formMain = new FormMain();
@@ -145,16 +145,27 @@ namespace QuasaTia.Tests
             Assert.Equal("", readIni("POS1", "PRICE_BEFORE"));
         }
 
+        /// <summary>
+        /// 사용 puts a type in the USE_POS list numbered as its ALL_POS list; unticked, only that
+        /// whole name leaves the list.
+        /// </summary>
         [Fact]
-        public void applyWithUseUntickedTakesTypeOutOfList()
+        public void applyWithUseTakesTypeInAndOutOfItsOwnList()
         {
-            ProgramRun.call("writeIni", "SETTING", "USE_POS_1", "POS1");
+            ProgramRun.call("writeIni", "SETTING", "USE_POS_1", "POS10,POS1");
             fillShop("5", "");
             Assert.True(control<CheckBox>("checkBoxUse").Checked);
             control<CheckBox>("checkBoxUse").Checked = false;
             apply();
 
-            Assert.Equal("", readIni("SETTING", "USE_POS_1"));
+            Assert.Equal("POS10", readIni("SETTING", "USE_POS_1"));
+
+            control<ComboBox>("comboBoxReceiptType").SelectedItem = "POS3";
+            control<CheckBox>("checkBoxUse").Checked = true;
+            apply();
+
+            Assert.Equal("POS3", readIni("SETTING", "USE_POS_3"));
+            Assert.Equal("", readIni("SETTING", "USE_POS_2"));
         }
     }
 
@@ -172,14 +183,14 @@ namespace QuasaTia.Tests
 
                 string strLog = program.log();
 
-                for (int i = 0; i < 100 && Regex.Matches(strLog, "SERIAL PORT PARSE START").Count < 3; i++)
+                for (int i = 0; i < 100 && Regex.Matches(strLog, "SERIAL PORT PARSE START").Count < 2; i++)
                 {
                     Thread.Sleep(100);
                     strLog = program.log();
                 }
                 Assert.Contains("SERIAL PORT PARSE STOP", strLog);
-                // Main starts listening once; 확인's Closing handler and 확인 itself start it again.
-                Assert.Equal(3, Regex.Matches(strLog, "SERIAL PORT PARSE START").Count);
+                // Main leaves listening to the settings window: 확인's Closing handler and 확인 itself start it.
+                Assert.Equal(2, Regex.Matches(strLog, "SERIAL PORT PARSE START").Count);
                 Assert.Equal("", ProgramRun.run("xdotool", "search --onlyvisible --name ^QuasaTia$"));
             }
         }
