@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -136,10 +135,7 @@ namespace QuasaTia.Tests
         public void receiptPrintedWhileAnOrderIsSentIsSentNext()
         {
             List<string> aryAddresses = new List<string>();
-            TcpListener listenerPort = new TcpListener(IPAddress.Loopback, 0);
-            listenerPort.Start();
-            string strUrl = "http://127.0.0.1:" + ((IPEndPoint)listenerPort.LocalEndpoint).Port + "/";
-            listenerPort.Stop();
+            string strUrl = "http://127.0.0.1:" + StandIn.freePort() + "/";
 
             using (HttpListener listener = new HttpListener())
             {

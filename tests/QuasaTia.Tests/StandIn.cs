@@ -18,10 +18,7 @@ namespace QuasaTia.Tests
 
         public StandIn(string strScript, string strArguments = "")
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            nPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            nPort = freePort();
 
             ProcessStartInfo info = new ProcessStartInfo("python3", String.Format("{0} {1} {2}", stubs(strScript), nPort, strArguments));
             info.UseShellExecute = false;
@@ -43,6 +40,16 @@ namespace QuasaTia.Tests
                 }
             }
             throw new TimeoutException(strScript + " did not start");
+        }
+
+        /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>
+        public static int freePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int nPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return nPort;
         }
 
         public string strUrl
