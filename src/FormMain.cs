@@ -52,10 +52,10 @@ namespace QuasaTia
 		private System.Windows.Forms.TextBox textBoxTelAfter;
 		private System.Windows.Forms.TextBox textBoxTelBefore;
 		private System.Windows.Forms.Label labelSearchTel;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label labelExcept;
 		private System.Windows.Forms.TextBox textBoxExcept;
 		private System.Windows.Forms.TextBox textBoxRadius;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label labelRadius;
 		private System.Windows.Forms.TextBox textBoxMemoAfter;
 		private System.Windows.Forms.TextBox textBoxMemoBefore;
 		private System.Windows.Forms.Label labelSearchMemo;
@@ -100,7 +100,7 @@ namespace QuasaTia
 				// typed address is saved as is and no coordinates are written.
 				if (!Program.isXP())
 				{
-					JObject jsonAddress = getAddressFromKeyword(this.textBoxShopAddress.Text);
+					JObject jsonAddress = getShopAddress(this.textBoxShopAddress.Text);
 					if (jsonAddress == null)
 					{
 						// Returning here skips every later step, so a failed address lookup also
@@ -314,7 +314,7 @@ namespace QuasaTia
 			Program.startParse();
 		}
 
-		JObject getAddressFromKeyword(string _strShopAddress)
+		JObject getShopAddress(string _strShopAddress)
 		{
 			JObject json = null;
 			try
@@ -361,7 +361,7 @@ namespace QuasaTia
 			this.buttonApply = new System.Windows.Forms.Button();
 			this.panelShop = new System.Windows.Forms.Panel();
 			this.textBoxRadius = new System.Windows.Forms.TextBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.labelRadius = new System.Windows.Forms.Label();
 			this.textBoxShopAddress = new System.Windows.Forms.TextBox();
 			this.labelShopAddress = new System.Windows.Forms.Label();
 			this.textBoxShopTel = new System.Windows.Forms.TextBox();
@@ -377,7 +377,7 @@ namespace QuasaTia
 			this.labelSerial = new System.Windows.Forms.Label();
 			this.panelReceipt = new System.Windows.Forms.Panel();
 			this.textBoxExcept = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelExcept = new System.Windows.Forms.Label();
 			this.textBoxPrepaid = new System.Windows.Forms.TextBox();
 			this.labelPrepaid = new System.Windows.Forms.Label();
 			this.textBoxCard = new System.Windows.Forms.TextBox();
@@ -426,7 +426,7 @@ namespace QuasaTia
 			// panelShop
 			// 
 			this.panelShop.Controls.Add(this.textBoxRadius);
-			this.panelShop.Controls.Add(this.label2);
+			this.panelShop.Controls.Add(this.labelRadius);
 			this.panelShop.Controls.Add(this.textBoxShopAddress);
 			this.panelShop.Controls.Add(this.labelShopAddress);
 			this.panelShop.Controls.Add(this.textBoxShopTel);
@@ -445,14 +445,14 @@ namespace QuasaTia
 			this.textBoxRadius.Size = new System.Drawing.Size(112, 21);
 			this.textBoxRadius.TabIndex = 15;
 			// 
-			// label2
+			// labelRadius
 			// 
-			this.label2.AutoSize = true;
-			this.label2.Location = new System.Drawing.Point(10, 44);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(88, 12);
-			this.label2.TabIndex = 14;
-			this.label2.Text = "검색반경(km) :";
+			this.labelRadius.AutoSize = true;
+			this.labelRadius.Location = new System.Drawing.Point(10, 44);
+			this.labelRadius.Name = "labelRadius";
+			this.labelRadius.Size = new System.Drawing.Size(88, 12);
+			this.labelRadius.TabIndex = 14;
+			this.labelRadius.Text = "검색반경(km) :";
 			// 
 			// textBoxShopAddress
 			// 
@@ -571,7 +571,7 @@ namespace QuasaTia
 			this.panelReceipt.Controls.Add(this.textBoxMemoBefore);
 			this.panelReceipt.Controls.Add(this.labelSearchMemo);
 			this.panelReceipt.Controls.Add(this.textBoxExcept);
-			this.panelReceipt.Controls.Add(this.label1);
+			this.panelReceipt.Controls.Add(this.labelExcept);
 			this.panelReceipt.Controls.Add(this.textBoxPrepaid);
 			this.panelReceipt.Controls.Add(this.labelPrepaid);
 			this.panelReceipt.Controls.Add(this.textBoxCard);
@@ -609,14 +609,14 @@ namespace QuasaTia
 			this.textBoxExcept.Size = new System.Drawing.Size(134, 21);
 			this.textBoxExcept.TabIndex = 29;
 			// 
-			// label1
+			// labelExcept
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new System.Drawing.Point(530, 72);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(101, 12);
-			this.label1.TabIndex = 28;
-			this.label1.Text = "전송제외 지시어 :";
+			this.labelExcept.AutoSize = true;
+			this.labelExcept.Location = new System.Drawing.Point(530, 72);
+			this.labelExcept.Name = "labelExcept";
+			this.labelExcept.Size = new System.Drawing.Size(101, 12);
+			this.labelExcept.TabIndex = 28;
+			this.labelExcept.Text = "전송제외 지시어 :";
 			// 
 			// textBoxPrepaid
 			// 
