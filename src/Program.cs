@@ -133,9 +133,9 @@ namespace QuasaTia
         {
             // Code page 51949 is EUC-KR. On .NET Framework it is available without registering an
             // encoding provider.
-            Encoding unicode = Encoding.GetEncoding(51949);
+            Encoding eucKr = Encoding.GetEncoding(51949);
             
-            string strMessage = unicode.GetString(abHex);
+            string strMessage = eucKr.GetString(abHex);
                         
             if (strMessage.Length > 0)
             {
@@ -443,9 +443,9 @@ namespace QuasaTia
                     strFirstKeyword = strFirstKeyword.Replace("0x", "");
                     strFirstKeyword = strFirstKeyword.Replace("0X", "");
 
-                    Encoding unicode = Encoding.GetEncoding(51949);
+                    Encoding eucKr = Encoding.GetEncoding(51949);
                     
-                    string strEncodeString = ByteArrayToString(unicode.GetBytes(strMessage));
+                    string strEncodeString = ByteArrayToString(eucKr.GetBytes(strMessage));
 
                     // Only a match on a whole byte (an even position in the hex string) counts, so
                     // the substring after it keeps its alignment.
@@ -457,7 +457,7 @@ namespace QuasaTia
                         continue;
                     
                     strEncodeString = strEncodeString.Substring(intSubStringIndex + strFirstKeyword.Length, strEncodeString.Length - (intSubStringIndex + strFirstKeyword.Length));
-                    strMessage = unicode.GetString(ConvertHexStringToByteArray(strEncodeString));
+                    strMessage = eucKr.GetString(ConvertHexStringToByteArray(strEncodeString));
                 }
                 else
                 {
@@ -483,9 +483,9 @@ namespace QuasaTia
                         strLastKeyword = strLastKeyword.Replace("0x", "");
                         strLastKeyword = strLastKeyword.Replace("0X", "");
 
-                        Encoding unicode = Encoding.GetEncoding(51949);
+                        Encoding eucKr = Encoding.GetEncoding(51949);
                         
-                        string strEncodeString = ByteArrayToString(unicode.GetBytes(strMessage));
+                        string strEncodeString = ByteArrayToString(eucKr.GetBytes(strMessage));
 
                         int intSubStringIndex = strEncodeString.IndexOf(strLastKeyword);
                         while (intSubStringIndex % 2 == 1)
@@ -497,7 +497,7 @@ namespace QuasaTia
                         // tried.
                         if (intSubStringIndex >= 0)
                         {
-                            strReturn = unicode.GetString(ConvertHexStringToByteArray(strEncodeString.Substring(0, intSubStringIndex)));
+                            strReturn = eucKr.GetString(ConvertHexStringToByteArray(strEncodeString.Substring(0, intSubStringIndex)));
                         }
                         else
                             strReturn = strMessage;
