@@ -45,7 +45,7 @@ namespace QuasaTia
             log("PROGRAM START");
 
             serialPortManager = new SerialPortManager();
-            serialPortManager.NewSerialDataRecieved += new System.EventHandler<SerialDataEventArgs>(_spManager_NewSerialDataRecieved);
+            serialPortManager.NewSerialDataReceived += new System.EventHandler<SerialDataEventArgs>(serialPortManager_NewSerialDataReceived);
             
             abHex   = new byte[] { };
             
@@ -303,7 +303,7 @@ namespace QuasaTia
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
                         // Values are concatenated without JSON escaping. Parsed text is filtered
-                        // by isAllowCharater, but the geocoded address fields are not.
+                        // by isAllowCharacter, but the geocoded address fields are not.
                         string json = "{\"SERVICE_CODE\":\"API_DVRY_INPUT_ORDER\"," +
                                     "\"in_ACTION_KIND\":\"1\"," +
                                     "\"in_ORDER_CODE\":\""       + DateTime.Now.ToString("yyyyMMddHHmmss") + readIni("SETTING", "SHOP_ID") + "\"," +
@@ -416,17 +416,17 @@ namespace QuasaTia
             return strReturn;
         }
 
-        private static string parseString(string _strMessage, string _strFristKeyword, string _strLastKeyword)
+        private static string parseString(string _strMessage, string _strFirstKeyword, string _strLastKeyword)
         {
             string strReturn = "";
             
             // Both INI keys must be set; a field with either missing is always empty.
-            if (_strFristKeyword.Length == 0 || _strLastKeyword.Length == 0)
+            if (_strFirstKeyword.Length == 0 || _strLastKeyword.Length == 0)
                 return "";
             
             List<string> aryFirstKeyword = new List<string>();
 
-            foreach (string strKeyword in _strFristKeyword.Split(','))
+            foreach (string strKeyword in _strFirstKeyword.Split(','))
                 aryFirstKeyword.Add(strKeyword);
 
             for (int i = 0; i < aryFirstKeyword.Count; i++)
@@ -543,7 +543,7 @@ namespace QuasaTia
 
             for (int i = 0; i < _strReturn.Length; i++)
             {
-                if (isAllowCharater(_strReturn[i]))
+                if (isAllowCharacter(_strReturn[i]))
                     strReturn += _strReturn[i];
             }
             
@@ -790,7 +790,7 @@ namespace QuasaTia
         }
         
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public static void _spManager_NewSerialDataRecieved(object _sender, SerialDataEventArgs _event)
+        public static void serialPortManager_NewSerialDataReceived(object _sender, SerialDataEventArgs _event)
         {
             // Runs on the serial event thread while OnTimedEvent runs on a timer thread. Both
             // hold the same lock, so a chunk that arrives during parsing waits and is kept.
@@ -911,7 +911,7 @@ namespace QuasaTia
         /// </summary>
         /// <param name="_ch">char 문자</param>
         /// <returns></returns>
-        public static bool isAllowCharater(char _ch)
+        public static bool isAllowCharacter(char _ch)
         {
             if (" -_/()".Contains(_ch))
                 return true;

@@ -16,7 +16,7 @@ namespace QuasaTia
     class SerialPortManager
     {
         private SerialPort _serialPort;
-        private string _latestRecieved = string.Empty;
+        private string _latestReceived = string.Empty;
 
         public SerialPortManager()
         {
@@ -29,19 +29,19 @@ namespace QuasaTia
         }
 
         // Event fired when new data is available.
-        public event EventHandler<SerialDataEventArgs> NewSerialDataRecieved;
+        public event EventHandler<SerialDataEventArgs> NewSerialDataReceived;
         /// <summary>
         /// Runs on a SerialPort worker thread, not the UI thread, so subscribers that touch Windows
         /// Forms controls must marshal back themselves.
         /// </summary>
         private void _serialPort_DataReceived(object _sender, SerialDataReceivedEventArgs _event)
         {
-            int iLenth = _serialPort.BytesToRead;
+            int iLength = _serialPort.BytesToRead;
 
-            byte[] abRev = new byte[iLenth];
+            byte[] abRev = new byte[iLength];
 
             // Read may return fewer bytes than requested, so the buffer is cut to what was read.
-            int iRevLength = _serialPort.Read(abRev, 0, iLenth);
+            int iRevLength = _serialPort.Read(abRev, 0, iLength);
 
             if (iRevLength == 0)
                 return;         // Receiving time out return
@@ -49,8 +49,8 @@ namespace QuasaTia
             Array.Resize(ref abRev, iRevLength);
 
             // Send event with converted received data.
-            if (NewSerialDataRecieved != null)
-                NewSerialDataRecieved(this, new SerialDataEventArgs(abRev));
+            if (NewSerialDataReceived != null)
+                NewSerialDataReceived(this, new SerialDataEventArgs(abRev));
         }
 
         /**
