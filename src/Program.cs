@@ -341,7 +341,7 @@ namespace QuasaTia
                         streamWriter.Close();
                     }
                     
-                    var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                    var httpResponse = httpWebRequest.GetResponse();
 
                     using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
                     {
@@ -707,7 +707,7 @@ namespace QuasaTia
             {
                 if (client != null)
                 {
-                    ((IDisposable)client).Dispose();
+                    client.Dispose();
                 }
             }
 
@@ -782,7 +782,7 @@ namespace QuasaTia
             {
                 if (client != null)
                 {
-                    ((IDisposable)client).Dispose();
+                    client.Dispose();
                 }
             }
 
